@@ -79,7 +79,7 @@ union select id,photo_urls,'inactive_VA' state from  listing_inactive_VA where l
             Console.WriteLine(sql);
             Dictionary<string,string> dataRow = null;
 
-            string config = "server=203.0.113.10;uid=dbuser;password=YOUR_DB_PASSWORD;database=newhubs;Pooling=false;Allow Zero Datetime=true";
+            string config = Environment.GetEnvironmentVariable("NEWHUBS_DB") ?? "server=203.0.113.10;uid=dbuser;password=YOUR_DB_PASSWORD;database=newhubs;Pooling=false;Allow Zero Datetime=true";
             MySqlConnection oConnection = null;
             oConnection = new MySqlConnection(config);
             oConnection.Open();
@@ -127,14 +127,14 @@ union select id,photo_urls,'inactive_VA' state from  listing_inactive_VA where l
         private static void email_send(string to, string subject, string body)
         {
             MailMessage mail = new MailMessage();
-            SmtpClient SmtpServer = new SmtpClient("smtp.gmail.com");
+            SmtpClient SmtpServer = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.gmail.com");
             mail.From = new MailAddress("alerts@mailer.example");
             mail.To.Add(to);
             mail.Subject = subject;
             mail.Body = body;
 
             mail.IsBodyHtml = true;
-            SmtpServer.Port = 587;
+            SmtpServer.Port = int.Parse(Environment.GetEnvironmentVariable("SMTP_PORT") ?? "587");
             SmtpServer.Credentials = new NetworkCredential("alerts@mailer.example", "YOUR_SMTP_PASSWORD");
             SmtpServer.EnableSsl = true;
             SmtpServer.Send(mail);
