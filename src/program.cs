@@ -80,8 +80,7 @@ union select id,photo_urls,'inactive_VA' state from  listing_inactive_VA where l
             Dictionary<string,string> dataRow = null;
 
             string config = Environment.GetEnvironmentVariable("NEWHUBS_DB") ?? "server=203.0.113.10;uid=dbuser;password=YOUR_DB_PASSWORD;database=newhubs;Pooling=false;Allow Zero Datetime=true";
-            MySqlConnection oConnection = null;
-            oConnection = new MySqlConnection(config);
+            MySqlConnection oConnection = new MySqlConnection(config);
             oConnection.Open();
             MySqlCommand oCommand = oConnection.CreateCommand();
             oCommand.CommandText = sql;
